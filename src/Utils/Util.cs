@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace Utils
+namespace ObleNex.DraveRel.Utils
 {
     /// <summary>
     /// Static helpers shared by the UI for MAC and IPv4 formatting, parsing and error display.
