@@ -16,6 +16,9 @@ namespace ObleNex.DraveRel
         protected override void OnCreateMainForm()
         {
             MainForm = new Finder();
+            // Finder_Load hides the window to the tray, but Mono shows the main form once Load has
+            // returned; hiding it again when first shown keeps the program in the tray.
+            MainForm.Shown += delegate { MainForm.Hide(); };
         }
 
         protected override void OnStartupNextInstance(StartupNextInstanceEventArgs eventArgs)

@@ -491,7 +491,8 @@ namespace ObleNex.DraveRel.UI
             buttonDeleteRemote.Enabled = isAdmin;
             Show();
             WindowState = FormWindowState.Normal;
-            ShowInTaskbar = true;
+            // ShowInTaskbar stays false (Finder.resx): changing it recreates the window handle,
+            // which under Mono runs Finder_Load again and can hang the message loop.
         }
 
         #endregion
@@ -669,6 +670,7 @@ namespace ObleNex.DraveRel.UI
                 }
                 
                 c.HttpPort = int.Parse(dlgAdd.textBoxPort.Text);
+                c.InfoEx.GeneralPassword = dlgAdd.txtGeneralPassword.Text;
 
                 SetStatus(ObleNex.DraveRel.Properties.Resources.StatusSearching, Cursors.WaitCursor);
                 // AddRemoteCamera blocks the UI thread, so the status strip is repainted now to
