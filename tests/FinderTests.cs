@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using NUnit.Framework;
 using ObleNex.DraveRel;
 using ObleNex.DraveRel.UI;
@@ -199,6 +200,33 @@ namespace DraveRel.Tests
             Harness.Call(finder, "toolStripMenuItemPreferences_Click", null, EventArgs.Empty);
             Assert.AreEqual(before, File.ReadAllText(Harness.PreferencesFile));
             Assert.IsFalse(finder.EnableTalk);
+        }
+
+        [Test]
+        public void StartAutomaticallyWritesAndDeletesTheRunValueWhereTheRunKeyExists()
+        {
+            const string Run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            bool existed = Registry.LocalMachine.OpenSubKey(Run) != null;
+            RegistryKey run = Registry.LocalMachine.CreateSubKey(Run);
+            try
+            {
+                Harness.WritePreferences();
+                finder = Harness.StartFinder();
+                foreach (bool autoStart in new[] { true, false })
+                {
+                    Harness.OnModal<Preferences>(d => { Check(d, "checkBoxStartAutomatically", autoStart); d.DialogResult = DialogResult.OK; });
+                    Harness.Call(finder, "toolStripMenuItemPreferences_Click", null, EventArgs.Empty);
+                    Assert.AreEqual(autoStart ? Application.ExecutablePath : null, Registry.LocalMachine.OpenSubKey(Run).GetValue("DraveRel"));
+                }
+            }
+            finally
+            {
+                run.DeleteValue("DraveRel", false);
+                if (!existed)
+                {
+                    Registry.LocalMachine.DeleteSubKey(Run, false);
+                }
+            }
         }
 
         static void Check(Form form, string checkBox, bool value)
