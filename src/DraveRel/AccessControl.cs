@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 
 namespace DraveRel
 {
@@ -195,6 +197,93 @@ namespace DraveRel
         {
             // Throws ArgumentNullException if Auth was never set. Each read builds a new array.
             get { return GetCmdBytes(auth);}
+        }
+
+        /// <summary>
+        /// An Auth or Command text as sent: {UserName}, {Password}, {DoorAddress},
+        /// {CommandNumber} and {Source} replaced by their values, and PayloadLenToken by the two
+        /// bytes of the whole packet's length, low byte first. Built byte by byte, since ASCII
+        /// encoding would turn length bytes above 127 into '?'.
+        /// </summary>
+        internal byte[] GetPacketBytes(string text)
+        {
+            string replaced = text.Replace("{UserName}", userName ?? "")
+                                  .Replace("{Password}", password ?? "")
+                                  .Replace("{DoorAddress}", doorAddress ?? "")
+                                  .Replace("{CommandNumber}", commandNumber ?? "")
+                                  .Replace("{Source}", source ?? "");
+            string[] parts = replaced.Split(new string[] { PayloadLenToken }, StringSplitOptions.None);
+            List<byte> packet = new List<byte>();
+            List<int> lengthAt = new List<int>();
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (i > 0)
+                {
+                    lengthAt.Add(packet.Count);
+                    packet.Add(0);
+                    packet.Add(0);
+                }
+                packet.AddRange(GetCmdBytes(parts[i]));
+            }
+            foreach (int at in lengthAt)
+            {
+                packet[at] = (byte)(packet.Count & 0xFF);
+                packet[at + 1] = (byte)((packet.Count >> 8) & 0xFF);
+            }
+            return packet.ToArray();
+        }
+
+        /// <summary>
+        /// Releases the door through the access control system: connects by Protocol (TCP or
+        /// UDP) to IpAddress:Port, sends the Auth packet when Auth was given, then each command,
+        /// waiting Settings.WaitSecAfterSendCmd s after each. Errors are logged.
+        /// </summary>
+        internal void SendCommands()
+        {
+            int waitMs = ObleNex.DraveRel.Properties.Settings.Default.WaitSecAfterSendCmd * 1000;
+            List<byte[]> packets = new List<byte[]>();
+            if (!string.IsNullOrEmpty(auth))
+            {
+                packets.Add(GetPacketBytes(auth));
+            }
+            foreach (string cmd in commands)
+            {
+                packets.Add(GetPacketBytes(cmd));
+            }
+            try
+            {
+                if (string.Compare(protocol, "UDP", true) == 0)
+                {
+                    using (UdpClient udp = new UdpClient(ipAddress.AddressFamily))
+                    {
+                        udp.Connect(ipAddress, port);
+                        foreach (byte[] packet in packets)
+                        {
+                            udp.Send(packet, packet.Length);
+                            Thread.Sleep(waitMs);
+                        }
+                    }
+                }
+                else
+                {
+                    using (TcpClient tcp = new TcpClient(ipAddress.AddressFamily))
+                    {
+                        tcp.Connect(ipAddress, port);
+                        NetworkStream stream = tcp.GetStream();
+                        foreach (byte[] packet in packets)
+                        {
+                            stream.Write(packet, 0, packet.Length);
+                            stream.Flush();
+                            Thread.Sleep(waitMs);
+                        }
+                    }
+                }
+                Logger.WriteMessage("Door release sent to the access control system at " + ipAddress + ":" + port + ".");
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteMessage("Error sending to the access control system at " + ipAddress + ":" + port + " (" + filePath + "): " + ex.Message);
+            }
         }
         #endregion
     }
