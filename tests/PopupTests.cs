@@ -101,6 +101,21 @@ namespace DraveRel.Tests
         }
 
         [Test]
+        public void StreamWaitsForAStoppedCameraAndResumesWhenItIsBack()
+        {
+            Register(standIn, out finder, null);
+            ImageStream popup = Ring(standIn, finder);
+            PictureBox picture = (PictureBox)Harness.Field(Harness.Field(popup, "userControlMJpegStreaming"), "pictureBoxImage");
+            Assert.IsTrue(Harness.Pump(() => picture.Image != null, 5000), "first frame");
+            int port = standIn.HttpPort;
+            standIn.Stop();
+            Harness.Pump(() => false, 1000);
+            Image last = picture.Image;
+            standIn.Start(port);
+            Assert.IsTrue(Harness.Pump(() => picture.Image != last, 10000), "frames resume");
+        }
+
+        [Test]
         public void WithoutWindowOnFocusAndNotificationsThePopupJustOpens()
         {
             Register(standIn, out finder, p => { p.WindowOnFocus = false; p.EnableNotification = false; });
