@@ -10,9 +10,9 @@ using Microsoft.Win32.SafeHandles;
 namespace Microsoft.DirectX.DirectSound
 {
     public enum WaveFormatTag { Pcm = 1 }
-    public enum CooperativeLevel { Normal = 1, Priority = 2 }
-    public enum LockFlag { None = 0, FromWriteCursor = 1, EntireBuffer = 2 }
-    public enum BufferPlayFlags { Default = 0, Looping = 1 }
+    public enum CooperativeLevel { Priority = 2 }
+    public enum LockFlag { None = 0, EntireBuffer = 2 }
+    public enum BufferPlayFlags { Default = 0 }
 
     public class WaveFormat
     {
@@ -57,7 +57,7 @@ namespace Microsoft.DirectX.DirectSound
     /// </summary>
     public class CaptureBuffer : IDisposable
     {
-        public const string MicrophoneVariable = "DRAVEREL_MICROPHONE";
+        private const string MicrophoneVariable = "DRAVEREL_MICROPHONE";
 
         /// <summary>
         /// The capture thread writes this many milliseconds of audio at a time.
@@ -298,7 +298,7 @@ namespace Microsoft.DirectX.DirectSound
     /// </summary>
     public class SecondaryBuffer : IDisposable
     {
-        public const string SpeakerVariable = "DRAVEREL_SPEAKER";
+        private const string SpeakerVariable = "DRAVEREL_SPEAKER";
 
         private static readonly object speakerLock = new object();
 

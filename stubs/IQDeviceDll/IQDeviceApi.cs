@@ -31,8 +31,8 @@ namespace IQDeviceDll
 
     public static class IQDeviceApi
     {
-        public const int DiscoveryPort = 10001;
-        public const string AddressVariable = "IQDEVICE_DISCOVERY_ADDRESS";
+        private const int DiscoveryPort = 10001;
+        private const string AddressVariable = "IQDEVICE_DISCOVERY_ADDRESS";
         private const int GatherMs = 1000;
 
         private static readonly Dictionary<ulong, List<DEVICE_INFO>> handles = new Dictionary<ulong, List<DEVICE_INFO>>();
