@@ -1,14 +1,11 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using CameraStandIn;
 using NUnit.Framework;
 using ObleNex.DraveRel;
-using ObleNex.DraveRel.Properties;
-using ObleNex.DraveRel.UI;
 
 namespace DraveRel.Tests
 {
