@@ -160,6 +160,7 @@ namespace DraveRel.Tests
             File.Delete(Harness.PreferencesFile);
             Harness.Exit(finder);
             Assert.IsTrue(finder.IsDisposed);
+            Assert.IsFalse(((NotifyIcon)Harness.Field(finder, "notifyIcon")).Visible, "no tray icon left behind");
             Assert.AreEqual("changed in memory", SavedPreferences().ClientID);
             finder = null;
         }

@@ -16,9 +16,17 @@ namespace ObleNex.DraveRel
         protected override void OnCreateMainForm()
         {
             MainForm = new Finder();
-            // Finder_Load hides the window to the tray, but Mono shows the main form once Load has
-            // returned; hiding it again when first shown keeps the program in the tray.
-            MainForm.Shown += delegate { MainForm.Hide(); };
+            // Finder_Load hides the window to the tray, but Mono maps the main form once Load has
+            // returned and then activates it, and a window manager may map it again while the form
+            // counts itself hidden. Such a window, once activated, is hidden for real.
+            MainForm.Activated += delegate
+            {
+                if (!MainForm.Visible)
+                {
+                    MainForm.Visible = true;
+                    MainForm.Hide();
+                }
+            };
         }
 
         protected override void OnStartupNextInstance(StartupNextInstanceEventArgs eventArgs)

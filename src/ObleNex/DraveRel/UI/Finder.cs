@@ -594,6 +594,9 @@ namespace ObleNex.DraveRel.UI
             {
                 SaveDraveRelConfiguration();
                 SaveSettings();
+                // Hidden before the form disposes it: under Mono a tray icon disposed while shown is
+                // shown again and left to its finalizer, which hangs the process after the loop ends.
+                notifyIcon.Visible = false;
             }
         }
         private void Finder_Resize(object sender, EventArgs e)
