@@ -68,10 +68,12 @@ namespace DraveRel.Tests
             return c;
         }
 
-        // Selects the camera, clicks Connect and answers DialogRegister.
+        // Selects the camera, clicks Connect (offered) and answers DialogRegister.
         internal static void Connect(Finder f, Camera c, string password, bool always, bool relay)
         {
             Select(f, c);
+            Button register = (Button)Harness.Field(f, "buttonRegister");
+            Assert.IsTrue(register.Enabled && register.Text == "Connect", "Connect offered");
             Harness.OnModal<global::DraveRel.DialogRegister>(d =>
             {
                 d.txtDraveRelPassword.Text = password;

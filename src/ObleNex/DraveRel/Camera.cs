@@ -283,6 +283,11 @@ namespace ObleNex.DraveRel
             Name = name;
             Model = model;
             ProductCode = code;
+            if (Status == 0)
+            {
+                // A camera added by address that answered: not registered yet.
+                Status = CameraStatus.NotRegistered;
+            }
             return true;
         }
 
