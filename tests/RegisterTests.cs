@@ -158,9 +158,9 @@ namespace DraveRel.Tests
 
             always.SetHours(false);
             onHours.SetHours(false);
-            Assert.IsTrue(WaitStatus(h, CameraStatus.OffHours, 3000));
+            // The status is set before the list is updated on the UI thread: wait for the list.
+            Assert.IsTrue(Harness.Pump(() => Select(finder, h).SubItems[4].Text == Resources.OffHours, 3000));
             Assert.AreEqual(CameraStatus.Connected, a.Status);
-            Assert.AreEqual(Resources.OffHours, Select(finder, h).SubItems[4].Text);
             onHours.SetHours(true);
             Assert.IsTrue(WaitStatus(h, CameraStatus.Connected, 3000));
         }
