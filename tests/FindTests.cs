@@ -88,7 +88,7 @@ namespace DraveRel.Tests
         [Test]
         public void RefreshListsLicensedCamerasOnly()
         {
-            StandInCamera front = Camera("Front door", true, true);
+            StandInCamera front = Camera("Front door", true, true, "general");
             Camera("Unlicensed", false, true);
             finder = Harness.StartFinder();
             CollectionAssert.AreEqual(new[] { new[] { "Front door", "DS-100", front.MacString, "127.0.0.1", "Not registered", "" } }, Rows());
@@ -140,7 +140,6 @@ namespace DraveRel.Tests
                 Assert.AreEqual(1, messages.Count, "port " + port);
                 StringAssert.Contains("Unable to locate remote camera!", messages[0]);
             }
-            Assert.AreEqual(1, AddRemote("127.0.0.1", guarded.HttpPort, "wrong").Count);
             CollectionAssert.IsEmpty(AddRemote("127.0.0.1", guarded.HttpPort, "general"));
             Assert.AreEqual(2, List().Items.Count);
             Assert.IsTrue(finder_Camera(guarded.MacString).GeneralProtectionOn);

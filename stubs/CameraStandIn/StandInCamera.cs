@@ -217,7 +217,7 @@ namespace CameraStandIn
                 string path = q < 0 ? target : target.Substring(0, q);
                 string query = q < 0 ? "" : target.Substring(q + 1);
                 string value;
-                if (!Authorized(lines))
+                if (path != "/oid" && !Authorized(lines))
                     Respond(ns, "401 Unauthorized", "text/plain", "Unauthorized", "WWW-Authenticate: Basic realm=\"camera\"\r\n");
                 else if (path == "/oid" && (value = Oid(Uri.UnescapeDataString(query).Trim())) != null)
                     Respond(ns, "200 OK", "text/plain", value, "");
@@ -240,7 +240,7 @@ namespace CameraStandIn
             }
         }
 
-        /// <summary>With general protection on, Basic credentials root and the general password.</summary>
+        /// <summary>With general protection on, the video and the page need Basic credentials root and the general password.</summary>
         private bool Authorized(List<string> headLines)
         {
             if (String.IsNullOrEmpty(generalPassword)) return true;

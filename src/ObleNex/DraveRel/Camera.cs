@@ -104,7 +104,6 @@ namespace ObleNex.DraveRel
         private enum HttpAnswer
         {
             NoAnswer,
-            Unauthorized,
             Answered,
         }
 
@@ -124,20 +123,11 @@ namespace ObleNex.DraveRel
         }
 
         /// <summary>
-        /// OID 3.2 is "1", or the camera asks for credentials that were not given.
+        /// OID 3.2 is "1": the camera's video and web page need the general password.
         /// </summary>
         public bool GeneralProtectionOn
         {
-            get
-            {
-                string value;
-                HttpAnswer answer = RequestOID("3.2", out value);
-                if (answer == HttpAnswer.Unauthorized)
-                {
-                    return true;
-                }
-                return answer == HttpAnswer.Answered && value == "1";
-            }
+            get { return GetOID("3.2") == "1"; }
         }
 
         #region Identity and licence
@@ -178,9 +168,8 @@ namespace ObleNex.DraveRel
                 HttpWebResponse response = ex.Response as HttpWebResponse;
                 if (response != null)
                 {
-                    HttpStatusCode code = response.StatusCode;
                     response.Close();
-                    return code == HttpStatusCode.Unauthorized ? HttpAnswer.Unauthorized : HttpAnswer.Answered;
+                    return HttpAnswer.Answered;
                 }
                 return HttpAnswer.NoAnswer;
             }
@@ -218,11 +207,6 @@ namespace ObleNex.DraveRel
                 {
                     byte[] licenseBytes = ParseHex(value);
                     return licenseBytes.Length > 0 && (licenseBytes[0] & DraveRelOptionMask) != 0;
-                }
-                if (answer == HttpAnswer.Unauthorized)
-                {
-                    // The camera answered but keeps its licence behind the general password.
-                    return false;
                 }
             }
             return null;
