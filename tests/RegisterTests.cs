@@ -48,9 +48,9 @@ namespace DraveRel.Tests
             messages.Clear();
         }
 
-        internal static StandInCamera LicensedStandIn(List<StandInCamera> list, string name)
+        internal static StandInCamera LicensedStandIn(List<StandInCamera> list, string name, string generalPassword = null)
         {
-            StandInCamera s = new StandInCamera(name, "pw-" + name, null);
+            StandInCamera s = new StandInCamera(name, "pw-" + name, generalPassword);
             s.LicenseBytes = new byte[] { 0x40 };
             s.Start();
             list.Add(s);
@@ -132,16 +132,20 @@ namespace DraveRel.Tests
             }
         }
 
+        // General protection on, no general password given: the OIDs still answer.
         [Test]
-        public void Connect_WrongPassword_AuthFailedAndSaysSo()
+        public void Connect_WrongPassword_SaysSoStaysUnregisteredUnsaved_ThenRightPasswordConnects()
         {
-            StandInCamera s = LicensedStandIn(standIns, "Back door");
+            StandInCamera s = LicensedStandIn(standIns, "Back door", "general");
             finder = Harness.StartFinder();
             Camera c = AddRemote(finder, s);
             Connect(finder, c, "wrong", false, false);
 
-            Assert.AreEqual(CameraStatus.AuthFailed, c.Status);
+            Assert.AreEqual(CameraStatus.NotRegistered, c.Status);
             Assert.IsTrue(Harness.Pump(() => messages.Exists(m => m.Contains("refused the DraveRel password")), 3000));
+            Assert.IsNull(SavedCredentials(Harness.UserCamerasFile, s.MacString));
+            Connect(finder, c, "pw-Back door", false, false);
+            Assert.AreEqual(CameraStatus.Connected, c.Status);
         }
 
         [Test]

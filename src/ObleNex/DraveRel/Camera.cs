@@ -354,11 +354,13 @@ namespace ObleNex.DraveRel
         /// <summary>
         /// Registers this PC on the camera's DraveRel channel (TCP port of OID 3.3) with the
         /// DraveRel password. ok -> Connected (OffHours once the camera says hours: off, unless
-        /// the alert is 24/7), denied -> AuthFailed, no answer -> ConnectionLost. Reports the
+        /// the alert is 24/7), denied -> AuthFailed (NotRegistered when the camera was being
+        /// registered, so that nothing is saved for it), no answer -> ConnectionLost. Reports the
         /// status to the Finder and saves the configuration. True when connected.
         /// </summary>
         public bool OpenConnection(bool showErrors)
         {
+            bool registering = Status == CameraStatus.NotRegistered || Status == 0;
             Channel current = channel;
             if (current != null && !current.Closed && (Status == CameraStatus.Connected || Status == CameraStatus.OffHours))
             {
@@ -411,7 +413,7 @@ namespace ObleNex.DraveRel
                 }
                 if (answer == "denied")
                 {
-                    Status = CameraStatus.AuthFailed;
+                    Status = registering ? CameraStatus.NotRegistered : CameraStatus.AuthFailed;
                 }
                 else
                 {
