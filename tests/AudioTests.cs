@@ -160,20 +160,31 @@ namespace DraveRel.Tests
             Assert.IsTrue(((Button)Harness.Field(popup, "buttonClose")).Visible);
         }
 
+        private static int Logged(string text)
+        {
+            return File.Exists(Logger.LogFile) ? File.ReadAllText(Logger.LogFile).Split(new string[] { text }, StringSplitOptions.None).Length - 1 : 0;
+        }
+
         [Test]
-        public void CaptureWithoutChannelStopsItselfAndLogs()
+        public void CaptureWithoutChannelStopsItselfAndLogs_StartsAgain_FailedSetupReleased()
         {
             Camera camera = new Camera(null);
             camera.Name = "Front door";
-            using (Form owner = new Form())
+            Form owner = new Form();
+            owner.Show();
+            AudioCapture capture = new AudioCapture(camera, owner);
+            foreach (int times in new int[] { 1, 2 })
             {
-                owner.Show();
-                AudioCapture capture = new AudioCapture(camera, owner);
+                // A second start after the stop captures again.
                 capture.StartAudioCapture();
-                Assert.IsTrue(Harness.Pump(() => File.Exists(Logger.LogFile)
-                    && File.ReadAllText(Logger.LogFile).Contains("Front door: no sockect connection to camera"), 5000), "logged");
+                Assert.IsTrue(Harness.Pump(() => Logged("Front door: no sockect connection to camera") == times, 5000), "logged");
                 Assert.IsTrue(Harness.Pump(() => Harness.Field(capture, "inputBuffer") == null, 2000), "capture stopped");
             }
+            // Without its window the setup fails: logged, and what it built is released.
+            owner.Dispose();
+            capture.StartAudioCapture();
+            Assert.IsTrue(Harness.Pump(() => Logged("Audio capture exception") == 1, 5000), "setup error logged");
+            Assert.IsTrue(Harness.Pump(() => Harness.Field(capture, "inputBuffer") == null, 2000), "released");
         }
 
         [Test]

@@ -273,10 +273,12 @@ namespace Microsoft.DirectX.DirectSound
     public class Device
     {
         /// <summary>
-        /// Nothing is shared with other programs here, so any level is accepted as it is.
+        /// Nothing is shared with other programs here, so any level is accepted as it is; the
+        /// owner must still have a window (a disposed one throws).
         /// </summary>
         public void SetCooperativeLevel(Control owner, CooperativeLevel level)
         {
+            IntPtr window = owner.Handle;
         }
     }
 

@@ -48,7 +48,8 @@ namespace ObleNex.DraveRel
         public void StartAudioCapture()
         {
             // Capture and streaming run on a thread-pool thread through BeginInvoke, so this call
-            // returns at once; errors are only logged.
+            // returns at once; errors are only logged. A start after StopAudio captures again.
+            stopPending = false;
             ThreadStart cameraThread = delegate()
             {
                 try
@@ -125,9 +126,11 @@ namespace ObleNex.DraveRel
                 // Looping capture keeps filling the two halves in turn.
                 inputBuffer.Start(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // Nothing can be captured: AudioStreaming then only releases what was built.
+                global::DraveRel.Logger.WriteMessage("Audio capture exception: " + ex.Message + ", " + ex.StackTrace);
+                stopPending = true;
             }
         }
 
