@@ -98,6 +98,7 @@ namespace DraveRel.Tests
             Image first = picture.Image;
             Assert.IsTrue(Harness.Pump(() => picture.Image != first, 5000), "next frame");
             Assert.AreEqual(320, picture.Image.Width);
+            Assert.Throws<ArgumentException>(() => first.Width.ToString(), "the replaced frame is released");
         }
 
         [Test]

@@ -64,8 +64,13 @@ namespace ObleNex.DraveRel.UI
         private void imageStreamWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             // Runs on the thread that called RunWorkerAsync, so when started from the UI thread
-            // this is where the picture box may be set.
+            // this is where the picture box may be set. The frame it replaces is released.
+            Image previous = pictureBoxImage.Image;
             pictureBoxImage.Image = (Image)e.UserState;
+            if (previous != null)
+            {
+                previous.Dispose();
+            }
         }
 
         private void imageStreamWorker_DoWork(object sender, DoWorkEventArgs e)
