@@ -170,7 +170,7 @@ namespace DraveRel.Tests
         }
 
         [Test]
-        public void StandInStopped_ReconnectingThenLost_ReconnectOnceBack()
+        public void StandInStopped_ReconnectingThenLost_ReconnectOnceBack_AlsoAfterAuthFailed()
         {
             StandInCamera s = LicensedStandIn(standIns, "Porch");
             finder = Harness.StartFinder();
@@ -186,6 +186,15 @@ namespace DraveRel.Tests
             Assert.IsNotNull(SavedCredentials(Harness.UserCamerasFile, s.MacString), "a registered camera stays saved");
 
             s.Start(port);
+            Harness.Call(finder, "buttonRegister_Click", null, EventArgs.Empty);
+            Assert.AreEqual(CameraStatus.Connected, c.Status);
+
+            // Refused on a reconnect: AuthFailed, and Reconnect tries again.
+            c.InfoEx.DraveRelPassword = "wrong";
+            s.Stop();
+            s.Start(port);
+            Assert.IsTrue(WaitStatus(c, CameraStatus.AuthFailed, 6000));
+            c.InfoEx.DraveRelPassword = "pw-Porch";
             Harness.Call(finder, "buttonRegister_Click", null, EventArgs.Empty);
             Assert.AreEqual(CameraStatus.Connected, c.Status);
         }

@@ -742,7 +742,7 @@ namespace ObleNex.DraveRel.UI
                     }
                     dlg.Dispose();
                 }
-                else if (c.Status == CameraStatus.ConnectionLost && !String.IsNullOrEmpty(c.InfoEx.DraveRelPassword))
+                else if ((c.Status == CameraStatus.ConnectionLost || c.Status == CameraStatus.AuthFailed) && !String.IsNullOrEmpty(c.InfoEx.DraveRelPassword))
                 {
                     // Reconnect
                     bStarted = c.OpenConnection(true);
