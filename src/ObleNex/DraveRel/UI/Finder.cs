@@ -962,7 +962,9 @@ namespace ObleNex.DraveRel.UI
                 }
                 // Only the presence of the "DraveRel" value counts; its path is not checked.
                 userPreferences.StartAutomatically = (value != null);
+                keyRunApp.Close();
             }
+            keyDraveRel.Close();
         }
 
         void SaveSettings()
@@ -990,7 +992,9 @@ namespace ObleNex.DraveRel.UI
                     // Passing false means a missing value does not throw.
                     keyRunApp.DeleteValue("DraveRel", false);
                 }
+                keyRunApp.Close();
             }
+            keyDraveRel.Close();
 
         }
         #endregion
