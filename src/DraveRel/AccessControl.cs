@@ -186,11 +186,9 @@ namespace DraveRel
         /// </summary>
         internal byte[] GetCmdBytes(string cmd)
         {
-            byte[] cmdOutBuffer = null;
             // Convert a string to a byte array
-            System.Text.ASCIIEncoding utf8 = new System.Text.ASCIIEncoding();
-            cmdOutBuffer = utf8.GetBytes(cmd);
-            return cmdOutBuffer;
+            System.Text.ASCIIEncoding ascii = new System.Text.ASCIIEncoding();
+            return ascii.GetBytes(cmd);
         }
 
         internal byte[] AuthBytes
