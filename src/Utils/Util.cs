@@ -39,14 +39,14 @@ namespace ObleNex.DraveRel.Utils
             UInt32 IPAddress = 0;
             // Returns 0 when the string does not have exactly four dot-separated parts; a part
             // outside 0..255 throws from Byte.Parse.
-            string[] IPType = IP.Split(".".ToCharArray());
-            if (IPType.Length != 4)
+            string[] IPParts = IP.Split(".".ToCharArray());
+            if (IPParts.Length != 4)
             {
                 return IPAddress;
             }
             for (int i = 0; i < 4; i++)
             {
-                IPAddress |= (UInt32)(Byte.Parse(IPType[i])) << (i * 8);
+                IPAddress |= (UInt32)(Byte.Parse(IPParts[i])) << (i * 8);
             }
             return IPAddress;
         }
