@@ -13,7 +13,7 @@ namespace ObleNex.DraveRel
     public class AudioCapture
     {
         private Camera camera;
-        private Control ownerHandle;
+        private Control owner;
 
         private CaptureBuffer inputBuffer;
         private AutoResetEvent autoResetEvent;
@@ -38,7 +38,7 @@ namespace ObleNex.DraveRel
         public AudioCapture(Camera camera, Control owner)
         {
             this.camera = camera;
-            this.ownerHandle = owner;
+            this.owner = owner;
             Interlocked.Increment(ref instanceCount);
         }
 
@@ -142,12 +142,12 @@ namespace ObleNex.DraveRel
         {
             // Control members must be used on the thread that owns the control, so the call is
             // marshalled with Invoke.
-            if (!ownerHandle.InvokeRequired)
+            if (!owner.InvokeRequired)
             {
-                device.SetCooperativeLevel(ownerHandle, CooperativeLevel.Priority);
+                device.SetCooperativeLevel(owner, CooperativeLevel.Priority);
                 return;
             }
-            ownerHandle.Invoke(new SetCoperativeLevelDelegate(SetCoperativeLevel), device);
+            owner.Invoke(new SetCoperativeLevelDelegate(SetCoperativeLevel), device);
             return;
         }
 
@@ -157,7 +157,7 @@ namespace ObleNex.DraveRel
         private void AudioStreaming()
         {
             // 800 shorts = 1600 bytes, one full half of the capture buffer per read.
-            int bufferByteSize = 800;
+            int samplesPerRead = 800;
             int offset = 0;
             while (!stopPending)
             {
@@ -166,7 +166,7 @@ namespace ObleNex.DraveRel
                     autoResetEvent.WaitOne();
 
                     // Reads the half that just filled, 100 ms of audio.
-                    Array rawSamples = inputBuffer.Read(offset, typeof(short), LockFlag.None, bufferByteSize);
+                    Array rawSamples = inputBuffer.Read(offset, typeof(short), LockFlag.None, samplesPerRead);
 
                     // Reencode sample to ulaw
                     byte[] encodedBuffer = EncodeOutputBuffer(rawSamples);
@@ -221,15 +221,13 @@ namespace ObleNex.DraveRel
         {
             byte[] mulaw = new byte[rawOutputBuffer.Length];
 
-            int index = 0;
             for (int i = 0; i < rawOutputBuffer.Length; i++)
             {
                 // Each 16-bit sample yields one mu-law byte, so 800 samples become 800 bytes.
                 Int16 linear = (Int16)rawOutputBuffer.GetValue(i);
                 // Masking with 0xFFFF turns a negative sample into a 0..65535 index, e.g. -1 maps
                 // to 65535.
-                mulaw[index] = global::DraveRel.MuLawEncoder.pcmToMuLawMap[linear & 0xFFFF];
-                index++;
+                mulaw[i] = global::DraveRel.MuLawEncoder.pcmToMuLawMap[linear & 0xFFFF];
             }
             return mulaw;
         }
