@@ -914,8 +914,7 @@ namespace ObleNex.DraveRel.UI
         }
         private static RegistryKey GetAutoRunSubkey(RegistryKey keyDraveRel)
         {
-            String
-                allUsers = null;
+            String allUsers = null;
             try
             {
                 allUsers = (string)keyDraveRel.GetValue("AllUsers", "True");
