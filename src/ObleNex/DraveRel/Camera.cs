@@ -908,9 +908,9 @@ namespace ObleNex.DraveRel
                         Consume(AudioHeader.Length + AudioSamples);
                         return null;
                     }
-                    if (!audioPrefix || header == AudioHeader.Length)
+                    if (!audioPrefix)
                     {
-                        int newline = audioPrefix ? -1 : Array.IndexOf(buffer, (byte)'\n', 0, count);
+                        int newline = Array.IndexOf(buffer, (byte)'\n', 0, count);
                         if (newline >= 0)
                         {
                             string line = Encoding.UTF8.GetString(buffer, 0, newline).TrimEnd('\r');
