@@ -315,21 +315,12 @@ namespace Microsoft.DirectX.DirectSound
             {
                 return;
             }
-            byte[] bytes;
-            short[] samples = data as short[];
-            if (samples != null)
+            short[] samples = (short[])data;
+            byte[] bytes = new byte[samples.Length * 2];
+            for (int i = 0; i < samples.Length; i++)
             {
-                bytes = new byte[samples.Length * 2];
-                for (int i = 0; i < samples.Length; i++)
-                {
-                    bytes[2 * i] = (byte)samples[i];
-                    bytes[2 * i + 1] = (byte)(samples[i] >> 8);
-                }
-            }
-            else
-            {
-                // Bytes are taken as already being 16-bit little-endian PCM.
-                bytes = (byte[])data;
+                bytes[2 * i] = (byte)samples[i];
+                bytes[2 * i + 1] = (byte)(samples[i] >> 8);
             }
             lock (speakerLock)
             {
